@@ -1,0 +1,4 @@
+namespace SecureLogs
+{
+    public delegate byte[] DataTransformation(byte[] buffer, int position, int length);
+}

@@ -1,0 +1,9 @@
+ namespace TestResultsReader
+{
+    public interface IDeviceProfileParser
+    {
+        string GetDeviceProfileHTML();
+
+        string GetDeviceClass();
+    }
+}

@@ -1,0 +1,9 @@
+namespace TestResultsReader
+{
+    public enum LinkProtectionType
+    {
+        NONE,
+        DTCPIP,
+        WMDRM,
+    }
+}
