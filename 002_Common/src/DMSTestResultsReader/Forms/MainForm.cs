@@ -760,7 +760,7 @@ namespace TestResultsReader
     {
       string path = System.IO.Path.GetFullPath(_filename);
       _saveAsFileDialog.FileName = System.IO.Path.GetFileNameWithoutExtension(path);
-      path = path.Substring(0, path.LastIndexOf(@"\"));
+      path = System.IO.Path.GetDirectoryName(path);
       _saveAsFileDialog.InitialDirectory = path;
       if (_saveAsFileDialog.ShowDialog(this) == DialogResult.OK)
       {
@@ -979,10 +979,10 @@ namespace TestResultsReader
       SecureLogsReaderState state = _reader.SecureLogsState;
       switch (state)
       {
-        case SecureLogsReaderState.NotSigned:
+        case SecureLogsReaderState.NotPresent:
           HandleUnsupportedReaderState("Secure logs part not present.");
           break;
-        case SecureLogsReaderState.ParseFailed:
+        case SecureLogsReaderState.DataError:
           HandleUnsupportedReaderState("Cannot parse secure logs part of the " +
                                        "test results file.");
           break;
@@ -1161,7 +1161,7 @@ namespace TestResultsReader
 
     private void _helpMenuItem_Click(object sender, System.EventArgs e)
     {
-      string helpfile = Application.StartupPath + @"\TestResultReader.chm";
+      string helpfile = Path.Combine(Application.StartupPath, "TestResultReader.chm");
       if (!File.Exists(helpfile))
       {
         MessageBox.Show("Help cannot be found.");

@@ -37,12 +37,12 @@ namespace TestResultsReader.Dialogs
         private void UpdateSignatureStatus()
         {
             SecureLogsReaderState state = _reader.SecureLogsState;
-            if (state == SecureLogsReaderState.ValidSignature)
+            if (state == SecureLogsReaderState.PresentGenuine)
             {
                 _signatureStatusLabel.Text = STRING_SIG_VALID;
                 _signatureStatusLabel.ForeColor = COLOR_SIG_VALID;
             }
-            else if (state == SecureLogsReaderState.InvalidSignature)
+            else if (state == SecureLogsReaderState.PresentTampered)
             {
                 _signatureStatusLabel.Text = STRING_SIG_INVALID;
                 _signatureStatusLabel.ForeColor = COLOR_SIG_INVALID;
@@ -185,13 +185,13 @@ namespace TestResultsReader.Dialogs
 
         public static bool CanCreateDialogFor(SecureLogsReader reader)
         {
-            SecureLogsReaderState state = SecureLogsReaderState.EmptySignature;
+            SecureLogsReaderState state = SecureLogsReaderState.Unknown;
             bool shouldShow = false;
 
             if (reader != null)
             {
                 state = reader.SecureLogsState;
-                shouldShow = (state == SecureLogsReaderState.ValidSignature) || (state == SecureLogsReaderState.InvalidSignature);
+                shouldShow = (state == SecureLogsReaderState.PresentGenuine) || (state == SecureLogsReaderState.PresentTampered);
             }
 
             return shouldShow;
