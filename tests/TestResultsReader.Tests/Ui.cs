@@ -48,7 +48,15 @@ namespace TestResultsReader.Tests
                 {
                     Messages.Add(dialog.GetType().Name == "MessageBoxForm" ? Get<string>(dialog, "msgbox_text") :
                         string.Join("\n", dialog.Controls.Cast<Control>().Select(c => c.Text)));
-                    dialog.DialogResult = Answer;
+                    IButtonControl accept = dialog.AcceptButton;
+                    if (accept != null && Answer == DialogResult.OK)
+                    {
+                        accept.PerformClick();
+                    }
+                    else
+                    {
+                        dialog.DialogResult = Answer;
+                    }
                     return;
                 }
                 MainForm form = Application.OpenForms.OfType<MainForm>().FirstOrDefault();
