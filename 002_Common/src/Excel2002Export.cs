@@ -498,18 +498,18 @@ namespace TestResultsReader
                             ++failures;
                             ++total_cases;
 
-                            if( level == "Baseline" ) ++baseline_fails;
-                            else if( level == "Recommended" ) ++recommended_fails;
-                            else if( level == "Optional" ) ++optional_fails;
+                            if( level == "mandatory" ) ++baseline_fails;
+                            else if( level == "should" ) ++recommended_fails;
+                            else if( level == "optional" ) ++optional_fails;
                         }
                         else if( result == "pass" )
                         {
                             ++passes;
                             ++total_cases;
 
-                            if( level == "Baseline" ) ++baseline_passes;
-                            else if( level == "Recommended" ) ++recommended_passes;
-                            else if( level == "Optional" ) ++optional_passes;
+                            if( level == "mandatory" ) ++baseline_passes;
+                            else if( level == "should" ) ++recommended_passes;
+                            else if( level == "optional" ) ++optional_passes;
                         }
                     }
                 }

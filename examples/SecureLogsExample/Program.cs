@@ -22,16 +22,23 @@ namespace SecureLogsExample
                 return 1;
             }
 
-            using (SecureLogsReader reader = new SecureLogsReader(args[0], Path.GetTempPath()))
+            try
             {
-                Console.WriteLine("Results file: {0} {1}", reader.SecureLogsState, reader.SecureLogsError);
+                using (SecureLogsReader reader = new SecureLogsReader(args[0], Path.GetTempPath()))
+                {
+                    Console.WriteLine("Results file: {0} {1}", reader.SecureLogsState, reader.SecureLogsError);
+                }
+            }
+            catch (SecureLogsException e)
+            {
+                Console.WriteLine("Results file: {0}", e.Message);
             }
 
             string[] files = args.Skip(1).Select(Path.GetFullPath).ToArray();
             StringBuilder csv = new StringBuilder();
             foreach (string file in files)
             {
-                csv.AppendLine(SecureUtils.ComputeSha256(file) + "," + new FileInfo(file).Length + "," + file);
+                csv.AppendLine(SecureUtils.ComputeSha256(file) + "," + (File.Exists(file) ? new FileInfo(file).Length : -1) + "," + file);
             }
 
             using (MonitoredFileRegistry registry = new MonitoredFileRegistry(csv.ToString()))
@@ -56,12 +63,19 @@ namespace SecureLogsExample
             UniqueFileStorage storage = new UniqueFileStorage("example");
             foreach (string file in files)
             {
-                string id = storage.Add(new HashedFileData(file));
-                using (MemoryStream stored = new MemoryStream())
+                try
                 {
-                    storage.GetData(id).CopyTo(stored);
-                    bool same = stored.ToArray().SequenceEqual(File.ReadAllBytes(file));
-                    Console.WriteLine("{0} stored as {1}, read back {2}", Path.GetFileName(file), id, same ? "unchanged" : "changed");
+                    string id = storage.Add(new HashedFileData(file));
+                    using (MemoryStream stored = new MemoryStream())
+                    {
+                        storage.GetData(id).CopyTo(stored);
+                        bool same = stored.ToArray().SequenceEqual(File.ReadAllBytes(file));
+                        Console.WriteLine("{0} stored as {1}, read back {2}", Path.GetFileName(file), id, same ? "unchanged" : "changed");
+                    }
+                }
+                catch (SecureLogsException e)
+                {
+                    Console.WriteLine("{0}: {1}", Path.GetFileName(file), e.Message);
                 }
             }
             return 0;

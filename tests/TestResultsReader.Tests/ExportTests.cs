@@ -46,16 +46,16 @@ namespace TestResultsReader.Tests
         public void ExcelWorkbookHasARunSheetWithSummaryAndOneRowPerTestCase()
         {
             XmlDocument book = new XmlDocument();
-            book.Load(Export(new Excel2002Export(false), Load(Ui.Sample), "results.xls"));
+            book.Load(Export(new Excel2002Export(true), Load(Ui.Sample), "results.xls"));
             XmlNamespaceManager ns = new XmlNamespaceManager(book.NameTable);
             ns.AddNamespace("ss", "urn:schemas-microsoft-com:office:spreadsheet");
             XmlNode sheet = book.SelectSingleNode("//ss:Worksheet[@ss:Name='Living Room Player']", ns);
             string[] rows = sheet.SelectNodes("ss:Table/ss:Row", ns).Cast<XmlNode>().Select(r => r.InnerText).ToArray();
-            Assert.Equal("Failures:1", rows[0]);
-            Assert.Equal("Total:2", rows[2]);
-            int header = System.Array.IndexOf(rows, "Test Case TitleVersionResultComments");
+            Assert.Equal(new[] { "Failures:1", "    Baseline:0", "    Recommended:1", "    Optional:0",
+                "Passes:1", "    Baseline:1", "    Recommended:0", "    Optional:0", "Total:2" }, rows.Take(9));
+            int header = System.Array.IndexOf(rows, "Test Case TitleVersionLevelResultComments");
             Assert.Equal(4, rows.Length - header - 1);
-            Assert.Equal("7.2.9 Seek Requests1.0FailedRange request failed.", rows[header + 1]);
+            Assert.Equal("7.2.9 Seek Requests1.0shouldFailedRange request failed.", rows[header + 1]);
         }
 
         [Fact]

@@ -148,7 +148,7 @@ namespace TestResultsReader.Tests
                 Assert.True(Ui.Get<MenuItem>(form, "_warningViewMenuItem").Checked);
                 Assert.False(Ui.Get<MenuItem>(form, "_infoViewMenuItem").Checked);
                 Assert.Equal(new Size(700, 560), form.Size);
-                Assert.Equal(new Point(40, 30), Ui.Get<Configuration>(form, "_config").WindowLocation);
+                Assert.Equal(new Point(40, 30), form.Location);
                 Assert.Equal(250, Ui.Get<Splitter>(form, "_splitter").SplitPosition);
             });
         }
@@ -232,7 +232,8 @@ namespace TestResultsReader.Tests
         [Fact]
         public void HelpOpensTheHelpFileAndAboutShowsTheTitle()
         {
-            // The help file goes beside the program; here that is the test host.
+            // The build puts the help file beside TestResultsReader.exe, here in the test's output folder;
+            // the program looks for it beside the test host.
             string opened = Ui.FakeProgram("xdg-open");
             string help = Path.Combine(Application.StartupPath, "TestResultReader.chm");
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestResultReader.chm"), help, true);

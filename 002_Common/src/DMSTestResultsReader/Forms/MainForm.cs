@@ -2185,6 +2185,7 @@ namespace TestResultsReader
       _browserControl.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(_browserControl_DocumentCompleted);
       GoHome();
       _config = Configuration.Load();
+      StartPosition = FormStartPosition.Manual;
       Location = _config.WindowLocation;
       Size = _config.WindowSize;
       if (_config.WindowMaximized)
