@@ -11,6 +11,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Security;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 
 namespace SecureLogs
@@ -801,6 +802,7 @@ public class SecureLogsReader : IDisposable
     public void SaveFilesAsZip(string path)
     {
         FileInfo tempFileClear = GetTempFileInfo();
+        FileInfo tempFileEnc = GetTempFileInfo();
         SymmetricAlgorithm ivAndKeySymmetricDecoder = null;
         string fileName = null;
         Uri uri = null;
@@ -825,7 +827,10 @@ public class SecureLogsReader : IDisposable
             {
                 foreach(FileInfo tempFile in mEncryptedFiles)
                 {
-                    using(FileStream tempEncFileStream = tempFile.Open(FileMode.Open, FileAccess.ReadWrite, FileShare.Read))
+                    // Decode a copy, as decoding cuts the encrypted key off the end of the file
+                    tempFile.CopyTo(tempFileEnc.FullName, true);
+
+                    using(FileStream tempEncFileStream = tempFileEnc.Open(FileMode.Open, FileAccess.ReadWrite, FileShare.Read))
                     {
                         ivAndKeySymmetricDecoder = PrepareStreamForDecoding(tempEncFileStream);
 
@@ -848,6 +853,10 @@ public class SecureLogsReader : IDisposable
 
                                         // Make the URI of the part in the package
                                         uri = new Uri("/" + fileName, UriKind.Relative);
+                                        for(int copy = 2; zipFilePackage.PartExists(uri); copy++)
+                                        {
+                                            uri = new Uri("/" + copy + "_" + fileName, UriKind.Relative);
+                                        }
                                         part = zipFilePackage.CreatePart(uri, "", CompressionOption.Normal);
 
                                         // Write the decompressed file content to the part
@@ -893,32 +902,41 @@ public class SecureLogsReader : IDisposable
         {
             error(ex);
         }
+        finally
+        {
+            SecureUtils.DeleteTempFile(tempFileEnc);
+        }
     }
     #endregion Methods
 
     sealed class InputSummaryBinder : SerializationBinder
     {
-        static readonly string[] DeniedTypePrefixes =
+        // The types an input summary holds: a read-only collection of file state reports
+        static readonly Type[] AllowedTypes =
         {
-            "System.DelegateSerializationHolder",
-            "System.Security.",
-            "System.Runtime.Remoting.",
-            "System.Reflection.",
-            "System.Windows."
+            typeof(ReadOnlyCollection<FileStateReport>), typeof(Collection<FileStateReport>),
+            typeof(List<FileStateReport>), typeof(FileStateReport[]), typeof(FileStateReport), typeof(FileProperties),
+            typeof(ReadOnlyCollection<FileState>), typeof(Collection<FileState>), typeof(List<FileState>),
+            typeof(FileState[]), typeof(FileState), typeof(FileCheckTrigger)
         };
 
         public override Type BindToType(string assemblyName, string typeName)
         {
-            string shortAssemblyName = new AssemblyName(assemblyName).Name;
-            bool allowedAssembly = shortAssemblyName == "mscorlib" || shortAssemblyName == "System" ||
-                shortAssemblyName == typeof(SecureLogsReader).Assembly.GetName().Name;
+            string name = WithoutVersions(typeName + ", " + assemblyName);
+            Type allowedType = AllowedTypes.FirstOrDefault(type => WithoutVersions(type.AssemblyQualifiedName) == name);
 
-            if(!allowedAssembly || DeniedTypePrefixes.Any(prefix => typeName.StartsWith(prefix, StringComparison.Ordinal)))
+            if(allowedType == null)
             {
                 throw new SerializationException("Type not allowed in input summary: " + typeName);
             }
 
-            return Type.GetType(typeName + ", " + assemblyName, true);
+            return allowedType;
+        }
+
+        // Compares the names of the type and its type arguments with their assemblies, whatever their versions
+        static string WithoutVersions(string name)
+        {
+            return Regex.Replace(name, @", (Version|Culture|PublicKeyToken)=[^,\]]*", string.Empty);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -61,15 +62,20 @@ namespace TestResultsReader.Tests
             string folder = Folder("watched");
             string kept = Path.Combine(folder, "kept.log");
             string changed = Path.Combine(folder, "changed.log");
+            string renamed = Path.Combine(folder, "renamed.log");
             File.WriteAllText(kept, "kept");
             File.WriteAllText(changed, "before");
-            using (MonitoredFileRegistry registry = new MonitoredFileRegistry(Line(kept) + "\n" + Line(changed)))
+            File.WriteAllText(renamed, "renamed");
+            using (MonitoredFileRegistry registry = new MonitoredFileRegistry(Line(kept) + "\n" + Line(changed) + "\n" + Line(renamed)))
             {
                 registry.Update();
                 registry.Start();
                 File.AppendAllText(changed, " and after");
+                // mv renames in one step, where File.Move under Mono links the new name and deletes the old one
+                Process.Start("mv", renamed + " " + Path.Combine(folder, "new-name.log")).WaitForExit();
                 MonitoredFile file = registry.Find("CHANGED.LOG");
-                for (int i = 0; i < 150 && file.History.Count < 2; i++)
+                MonitoredFile moved = registry.Find("renamed.log");
+                for (int i = 0; i < 150 && (file.History.Count < 2 || moved.History.Count < 2); i++)
                 {
                     Thread.Sleep(100);
                 }
@@ -80,6 +86,8 @@ namespace TestResultsReader.Tests
                 Assert.Equal(FileCheckTrigger.Changed, state.Trigger);
                 Assert.Equal(16, state.Size);
                 Assert.NotEqual(file.Properties.Checksum, state.Checksum);
+                Assert.Equal(FileCheckTrigger.Renamed, moved.History.Last().Trigger);
+                Assert.False(moved.History.Last().Exists);
                 Assert.Equal(new[] { FileCheckTrigger.RequestedOnStartup, FileCheckTrigger.Requested },
                     registry.Find("kept.log").History.Select(s => s.Trigger).ToArray());
             }

@@ -283,13 +283,15 @@ namespace SecureLogs
             FileInfo currentFileInfo = null;
             string currentFileName = null;
             WatcherEventData watcherEventData = null;
+            RenamedEventArgs renamedEventArgs = e as RenamedEventArgs;
 
             foreach (MonitoredFile mFile in mFiles)
             {
                 currentFileInfo = mFile.GetFileInfo(false);
                 currentFileName = currentFileInfo.FullName;
-                // search for the matching file name            
-                if ((foundFile == null) && currentFileName.Equals(e.FullPath, StringComparison.OrdinalIgnoreCase))
+                // search for the matching file name, or the name a renamed file had
+                if ((foundFile == null) && (currentFileName.Equals(e.FullPath, StringComparison.OrdinalIgnoreCase) ||
+                    (renamedEventArgs != null && currentFileName.Equals(renamedEventArgs.OldFullPath, StringComparison.OrdinalIgnoreCase))))
                 {
                     foundFile = mFile;
                 }

@@ -41,6 +41,10 @@ namespace SecureLogs
                             Array.Copy(tempBuffer, 0, buffer, bytesRead, bytesAdded);
                             bytesRead += bytesAdded;
                         }
+                        else if (bytesAdded < 0)
+                        {
+                            bytesRead = -1;
+                        }
                     }
                 }
             }
@@ -75,7 +79,7 @@ namespace SecureLogs
             {
                 inStream.Seek(0, SeekOrigin.Begin);
 
-                while ((bytesRead = FillBuffer(inStream, inBlock)) > 0)
+                while ((bytesRead = FillBuffer(inStream, inBlock)) != 0)
                 {
                     if (bytesRead < 0)
                     {
@@ -429,9 +433,13 @@ pQ8rx3sxd/TzcGr5NzqU49GwAFSGGpR4PG8bmjPeVBfL8bNfvMNQGj88b/bHjJfZ/CXgvZVgcFZQfY
             }
             catch (FormatException)
             {
+                throw new SecureLogsException(
+                    "Could not read the writer key");
             }
             catch (CryptographicException)
             {
+                throw new SecureLogsException(
+                    "Cryptographic error occurred");
             }
 
             return rsa;
