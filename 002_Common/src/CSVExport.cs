@@ -89,16 +89,16 @@ namespace TestResultsReader
 
                     // Build the CSV line for this test case.
 
-                    rows.Append( "\"" + title + "\"," );
-                    rows.Append( "\"" + scriptVersion + "\"," );
+                    rows.Append( "\"" + title.Replace( "\"", "\"\"" ) + "\"," );
+                    rows.Append( "\"" + scriptVersion.Replace( "\"", "\"\"" ) + "\"," );
 
                     if( _useLevels )
                     {
-                        rows.Append( "\"" + level + "\"," );
+                        rows.Append( "\"" + level.Replace( "\"", "\"\"" ) + "\"," );
                     }
 
-                    rows.Append( "\"" + status + "\"," );
-                    rows.Append( "\"" + comments + "\"" + Environment.NewLine );
+                    rows.Append( "\"" + status.Replace( "\"", "\"\"" ) + "\"," );
+                    rows.Append( "\"" + comments.Replace( "\"", "\"\"" ) + "\"" + Environment.NewLine );
                 }
 
                 _runs.Add( rows.ToString() );

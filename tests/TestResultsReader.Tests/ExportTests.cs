@@ -62,6 +62,7 @@ namespace TestResultsReader.Tests
         public void CsvHasALinePerTestCaseInNameOrderAndAFilePerRun()
         {
             XmlDocument document = Load(Ui.Sample);
+            document.SelectSingleNode("//testCase[@name='7.4.2 Playspeed']/result/comment").InnerText = "No \"playspeed\" values.";
             document.DocumentElement.AppendChild(document.DocumentElement.FirstChild.CloneNode(true));
             string path = Export(new CSVExport(false), document, "results.csv");
             string[] lines = File.ReadAllLines(Path.Combine(Ui.Work, "results-2.csv"));
@@ -69,6 +70,7 @@ namespace TestResultsReader.Tests
             Assert.Equal(File.ReadAllLines(Path.Combine(Ui.Work, "results-1.csv")), lines);
             Assert.Equal(new[] { "7.2.9", "7.2.10", "7.3.1", "7.4.2" }, lines.Select(l => l.Substring(1, l.IndexOf(' ') - 1)));
             Assert.Equal("\"7.2.9 Seek Requests\",\"1.0\",\"Failed\",\"Range request failed.\"", lines[0]);
+            Assert.Equal("\"7.4.2 Playspeed\",\"1.0\",\"NAed\",\"No \"\"playspeed\"\" values.\"", lines[3]);
         }
 
         [Fact]

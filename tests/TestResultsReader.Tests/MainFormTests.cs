@@ -80,7 +80,8 @@ namespace TestResultsReader.Tests
             Ui.Run(new[] { Copy("bad.trf", "not a results file") }, form =>
             {
                 Assert.Empty(Ui.Tree(form).Nodes);
-                IDataObject data = new DataObject(DataFormats.FileDrop, new[] { Ui.Sample });
+                string unversioned = Copy("unversioned.trf", File.ReadAllText(Ui.Sample).Replace(" scriptVersion=\"1.1\"", ""));
+                IDataObject data = new DataObject(DataFormats.FileDrop, new[] { unversioned });
                 Ui.Call(form, "DragDropSink", form, new DragEventArgs(data, 0, 0, 0, DragDropEffects.All, DragDropEffects.All));
                 tree = Ui.Tree(form);
             });
@@ -191,6 +192,27 @@ namespace TestResultsReader.Tests
             XmlDocument saved = new XmlDocument();
             saved.Load(path);
             Assert.Equal("Checked by hand", saved.SelectSingleNode("//testCase[@name='7.2.9 Seek Requests']/userComment").InnerText);
+
+            // Removing that comment, then typing and clearing another, still leaves a change to save.
+            Ui.Answer = DialogResult.Yes;
+            try
+            {
+                Ui.Run(new[] { path }, form =>
+                {
+                    Select(form, "7.2.9");
+                    Ui.Get<TextBox>(form, "_annotationTextBox").Text = "";
+                    Select(form, "7.2.10");
+                    Ui.Get<TextBox>(form, "_annotationTextBox").Text = "Draft";
+                    Ui.Get<TextBox>(form, "_annotationTextBox").Text = "";
+                });
+            }
+            finally
+            {
+                Ui.Answer = DialogResult.OK;
+            }
+            Assert.StartsWith("You have added or removed comments", Ui.Messages.Single());
+            saved.Load(path);
+            Assert.Null(saved.SelectSingleNode("//userComment"));
         }
 
         [Fact]

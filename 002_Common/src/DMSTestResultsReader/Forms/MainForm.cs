@@ -618,9 +618,19 @@ namespace TestResultsReader
           (args[0].ToLower() != "/register" && args[0].ToLower() != "/unregister")
       )
       {
-        RegisterFileType("TestResultsFile", "Test Results File", extension,
-          "text/xml", "open",
-          "\"" + Application.ExecutablePath + "\"" + " \"%1\"");
+        // A user without the rights to write the file type's keys still gets the window.
+        try
+        {
+          RegisterFileType("TestResultsFile", "Test Results File", extension,
+            "text/xml", "open",
+            "\"" + Application.ExecutablePath + "\"" + " \"%1\"");
+        }
+        catch (UnauthorizedAccessException)
+        {
+        }
+        catch (System.Security.SecurityException)
+        {
+        }
 
         // launch the main window of the application.
         Application.Run(new MainForm(args));
@@ -752,7 +762,7 @@ namespace TestResultsReader
         {
           _currentUserComment.InnerText = _annotationTextBox.Text;
         }
-        _commentsAdded = _savedComment != _annotationTextBox.Text;
+        _commentsAdded = _commentsAdded || _savedComment != _annotationTextBox.Text;
       }
     }
 
@@ -1067,6 +1077,7 @@ namespace TestResultsReader
         _annotationTextBox.Text = "";
         _currentUserComment = null;
       }
+      _savedComment = _annotationTextBox.Text;
       _inAfterSelect = false;
     }
 
@@ -1971,7 +1982,7 @@ namespace TestResultsReader
                 if (tc.Name == "testCase" && DoAdd(tc))
                 {
                   attrib = tc.Attributes.GetNamedItem("scriptVersion") as XmlAttribute;
-                  if (!String.IsNullOrEmpty(attrib.InnerText) && attrib.InnerText.StartsWith("3"))
+                  if (attrib != null && !String.IsNullOrEmpty(attrib.InnerText) && attrib.InnerText.StartsWith("3"))
                   {
                     StatusVersionSummary = true;
                   }
