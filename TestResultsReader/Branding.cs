@@ -1,4 +1,4 @@
-namespace System.Windows.Forms
+namespace TestResultsReader
 {
 	using System;
 	using System.Windows.Forms;
