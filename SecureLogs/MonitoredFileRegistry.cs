@@ -137,11 +137,11 @@ namespace SecureLogs
                     while (line != null)
                     {
                         elems = line.Split(',');
-                        csPath = elems[0];
+                        csChecksum = elems[0];
                         csSize = long.Parse(elems[1], CultureInfo.InvariantCulture);
-                        csChecksum = elems[2];
+                        csPath = elems[2];
 
-                        monitoredFiles.Add(new MonitoredFile(csChecksum, csPath, csSize));
+                        monitoredFiles.Add(new MonitoredFile(csPath, csChecksum, csSize));
 
                         line = stringReader.ReadLine();
                     }
