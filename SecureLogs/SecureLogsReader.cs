@@ -429,11 +429,11 @@ public class SecureLogsReader : IDisposable
             while((bytesRead = xmlReader.ReadValueChunk(buffer, 0, buffer.Length)) > 0)
             {
                 // Encode
-                byte[] temp1 = Encoding.UTF8.GetBytes(buffer, 0, bytesRead); // Character count becomes bytes
-                byte[] temp2 = SecureUtils.TransformFromBase64(temp1, 0, temp1.Length);
+                byte[] base64Bytes = Encoding.UTF8.GetBytes(buffer, 0, bytesRead); // Character count becomes bytes
+                byte[] dataBytes = SecureUtils.TransformFromBase64(base64Bytes, 0, base64Bytes.Length);
 
-                // Write data from second temporary buffer that has been interpreted from Base64 representation
-                stream.Write(temp2, 0, temp2.Length);
+                // Write the data that has been interpreted from its Base64 representation
+                stream.Write(dataBytes, 0, dataBytes.Length);
             }
 
             // Done with the element containing Base64 character data

@@ -126,29 +126,28 @@ namespace TestResultsReader
         {
             try
             {
-                DeviceProfile DeviceProfile = null;
-                StringReader StringReader = null;
+                DeviceProfile deviceProfile = null;
+                StringReader reader = null;
 
-                    StringReader = new StringReader(deviceProfileString);
-
-
-                XmlSerializer Xsz = new XmlSerializer(typeof(DeviceProfile));
-
-                object OB = Xsz.Deserialize(StringReader);
-                DeviceProfile = OB as DeviceProfile;
+                    reader = new StringReader(deviceProfileString);
 
 
-                StringReader.Close();
-                return DeviceProfile;
+                XmlSerializer serializer = new XmlSerializer(typeof(DeviceProfile));
+
+                deviceProfile = serializer.Deserialize(reader) as DeviceProfile;
+
+
+                reader.Close();
+                return deviceProfile;
             }
-            catch (System.Xml.XmlException XE)
+            catch (System.Xml.XmlException ex)
             {
-                MessageBox.Show("1" + XE.Message + " " + XE.LineNumber + " " + XE.LinePosition + "inner" + (XE.InnerException==null?"none":XE.InnerException.Message));
+                MessageBox.Show("1" + ex.Message + " " + ex.LineNumber + " " + ex.LinePosition + "inner" + (ex.InnerException==null?"none":ex.InnerException.Message));
                 return null;
             }
-            catch (System.Exception Ex)
+            catch (System.Exception ex)
             {
-                MessageBox.Show("2"+Ex.Message);
+                MessageBox.Show("2"+ex.Message);
                 return null;
             }
 
@@ -988,7 +987,7 @@ namespace TestResultsReader
     {
         private string _name;
 
-        private bool _isSelelcted;
+        private bool _isSelected;
 
         private string _type;
 
@@ -1003,8 +1002,8 @@ namespace TestResultsReader
         }
         public bool IsSelected
         {
-            get { return this._isSelelcted; }
-            set { _isSelelcted = value; }
+            get { return this._isSelected; }
+            set { _isSelected = value; }
         }
 
         public string MediaClass

@@ -144,14 +144,14 @@ namespace TestResultsReader
             
             // Encode the template as UTF-8 into the in-memory template stream.
 
-            UTF8Encoding _encoding = 
+            UTF8Encoding encoding = 
                 new UTF8Encoding();
             
             byte [] enc_bytes = 
-                _encoding.GetBytes( templateString );
+                encoding.GetBytes( templateString );
 
             _template.Write( enc_bytes, 0, 
-                _encoding.GetByteCount( templateString ) );
+                encoding.GetByteCount( templateString ) );
 
             // Create the workbook.
 
@@ -223,7 +223,7 @@ namespace TestResultsReader
             name = Mangle( name );
             _worksheets.Add( name );
 
-            XmlElement tmp = _doc.CreateElement( "ss", "Worksheet", 
+            XmlElement worksheet = _doc.CreateElement( "ss", "Worksheet", 
                                 _doc.DocumentElement.NamespaceURI );
 
             XmlAttribute attrib = _doc.CreateAttribute( "ss", "Name", 
@@ -231,8 +231,8 @@ namespace TestResultsReader
 
             attrib.Value = name;
 
-            tmp.Attributes.Append( attrib );
-            _doc.DocumentElement.AppendChild( tmp );
+            worksheet.Attributes.Append( attrib );
+            _doc.DocumentElement.AppendChild( worksheet );
             _currentWorksheet = _doc.CreateElement( "ss", "Table",
                                     _doc.DocumentElement.NamespaceURI );
 
@@ -251,7 +251,7 @@ namespace TestResultsReader
             col = MakeColumn( 216 );
             _currentWorksheet.AppendChild( col );
 
-            tmp.AppendChild( _currentWorksheet );            
+            worksheet.AppendChild( _currentWorksheet );            
         }
 
         public void EndWorksheet()
@@ -425,7 +425,7 @@ namespace TestResultsReader
             attrib.Value = style;
 
             cell.Attributes.Append( attrib );
-            XmlElement tmp = _doc.CreateElement( "ss", "Data", 
+            XmlElement dataElement = _doc.CreateElement( "ss", "Data", 
                                 _doc.DocumentElement.NamespaceURI );
 
             attrib = _doc.CreateAttribute( "ss", "Type", 
@@ -433,9 +433,9 @@ namespace TestResultsReader
 
             attrib.Value = "String";
 
-            tmp.Attributes.Append( attrib );
-            tmp.InnerText = data;
-            cell.AppendChild( tmp );
+            dataElement.Attributes.Append( attrib );
+            dataElement.InnerText = data;
+            cell.AppendChild( dataElement );
 
             _currentRow.AppendChild( cell );
             _currentColumn++;

@@ -702,8 +702,7 @@ namespace TestResultsReader
 	    RegistryKey shellkey = appkey.CreateSubKey("shell");
 	    RegistryKey verbkey = shellkey.CreateSubKey(verb.ToLower());
     	
-        string str3 = verb.Substring(0, 1).ToUpper() + verb.Substring(1).ToLower();
-	    verbkey.SetValue(null, str3);
+	    verbkey.SetValue(null, verb.Substring(0, 1).ToUpper() + verb.Substring(1).ToLower());
 	
 	    RegistryKey cmdkey = verbkey.CreateSubKey("command");
 	    cmdkey.SetValue(null, commandline);
@@ -922,7 +921,7 @@ namespace TestResultsReader
         MessageBoxIcon.Error);
     }
 
-    private void HandleCertifcateLoadFailure(string reason)
+    private void HandleCertificateLoadFailure(string reason)
     {
       string msg = string.Format("Failed to load the certificate file: {0}", reason);
       MessageBox.Show(
@@ -951,7 +950,7 @@ namespace TestResultsReader
           }
           catch (Exception ex)
           {
-            HandleCertifcateLoadFailure(ex.Message);
+            HandleCertificateLoadFailure(ex.Message);
           }
         }
       }
@@ -1764,11 +1763,11 @@ namespace TestResultsReader
                 XmlNode node = (XmlNode)subNodes.Current;
                 string strLog = null;
                 // find the "comment" node from its subnodes.
-                foreach (XmlNode node1 in node.ChildNodes)
+                foreach (XmlNode child in node.ChildNodes)
                 {
-                    if (node1.Name == "comment")
+                    if (child.Name == "comment")
                     {
-                        strLog = node1.InnerText;
+                        strLog = child.InnerText;
                         break;
                     }
                 }
@@ -1797,15 +1796,15 @@ namespace TestResultsReader
                     }
                     else
                     {
-                        foreach (string log1 in sLogArray)
+                        foreach (string logLine in sLogArray)
                         {
-                            if (log1.Contains("PlaySpeed"))
+                            if (logLine.Contains("PlaySpeed"))
                             {
-                                string replacedString = log1.Replace("|", " ,");
+                                string replacedString = logLine.Replace("|", " ,");
 
-                                String[] colArray_Temp = replacedString.Split(',');
+                                String[] columns = replacedString.Split(',');
 
-                                if (colArray_Temp.Length < 15)
+                                if (columns.Length < 15)
                                 {
                                     if (!addTableHeader)
                                     {
@@ -1829,35 +1828,35 @@ namespace TestResultsReader
                         // ignore unwanted lines
                         if (!IgnoreLog(scol))
                         {
-                            string[] tempRow = scol.Split(',');
+                            string[] cells = scol.Split(',');
 
                             parseData.Append("<tr align='left' valign='top'>");
-                            foreach (string row1 in tempRow)
+                            foreach (string cell in cells)
                             {
                                 const string alignTableProperty = "align='left' valign='top'";
 
                                 parseData.Append("<td " + alignTableProperty + ">");
-                                if (row1.StartsWith("   "))
+                                if (cell.StartsWith("   "))
                                 {
                                     parseData.Append("&nbsp");
                                 }
                                 else
                                 {
                                     string htmlFormat = "BLUE";
-                                    if (row1.Trim().Equals("NA"))
+                                    if (cell.Trim().Equals("NA"))
                                     {
                                         htmlFormat = "darkblue";
                                     }
-                                    if (row1.Contains("F  "))
+                                    if (cell.Contains("F  "))
                                     {
                                         htmlFormat = "red";
                                     }
-                                    if (row1.Contains("P  "))
+                                    if (cell.Contains("P  "))
                                     {
                                         htmlFormat = "green";
                                     }
                                     parseData.Append("<FONT COLOR=" + htmlFormat + ">");
-                                    parseData.Append(row1);
+                                    parseData.Append(cell);
                                     parseData.Append("</FONT>");
                                 }
 
@@ -2368,7 +2367,7 @@ namespace TestResultsReader
       newSignature.InnerText = loadedSignature;
     }
 
-    private bool IncludeLogLine(ViewFilter tc)
+    private bool IncludeLogLine(ViewFilter level)
     {
       if (_config.Filter == ViewFilter.Debug)
       {
@@ -2376,7 +2375,7 @@ namespace TestResultsReader
       }
       if (_config.Filter == ViewFilter.Information)
       {
-        if (tc == ViewFilter.Information || tc == ViewFilter.Warning || tc == ViewFilter.Error)
+        if (level == ViewFilter.Information || level == ViewFilter.Warning || level == ViewFilter.Error)
         {
           return true;
         }
@@ -2387,7 +2386,7 @@ namespace TestResultsReader
       }
       if (_config.Filter == ViewFilter.Warning)
       {
-        if (tc == ViewFilter.Warning || tc == ViewFilter.Error)
+        if (level == ViewFilter.Warning || level == ViewFilter.Error)
         {
           return true;
         }
@@ -2398,7 +2397,7 @@ namespace TestResultsReader
       }
       if (_config.Filter == ViewFilter.Error)
       {
-        if (tc == ViewFilter.Error)
+        if (level == ViewFilter.Error)
         {
           return true;
         }
@@ -2431,12 +2430,12 @@ namespace TestResultsReader
             MethodResult.AddMethodResultsHTML(builder, node);
           }
           string str = null;  // will contain the contents of the comment node, if any
-          foreach (XmlNode node1 in node.ChildNodes)
+          foreach (XmlNode child in node.ChildNodes)
           {
-            if (node1.Name == "comment")
+            if (child.Name == "comment")
             {
-              str = node1.InnerText;
-              XmlAttribute attrib = node1.Attributes["MCVTSummary"];
+              str = child.InnerText;
+              XmlAttribute attrib = child.Attributes["MCVTSummary"];
               if (attrib != null)
               {
                 if (attrib.Value == "true")

@@ -291,7 +291,7 @@ namespace TestResultsReader
             int nRecommended = 0;
             int nOptional = 0;
             bool usingLevels = false;
-            IDeviceProfileParser gen = new DeviceProfileParserFactory.DefaultDeviceProfileParser();
+            IDeviceProfileParser deviceProfileParser = new DeviceProfileParserFactory.DefaultDeviceProfileParser();
 
             foreach (XmlNode tc in testRun.ChildNodes)
             {
@@ -380,7 +380,7 @@ namespace TestResultsReader
                     // Create a device profile parser for the device profile.
                     //
 
-                    gen = DeviceProfileParserFactory.CreateDeviceProfileParser(tc);
+                    deviceProfileParser = DeviceProfileParserFactory.CreateDeviceProfileParser(tc);
                 }
             }
 
@@ -626,7 +626,7 @@ namespace TestResultsReader
             //
             // Show the Device Profile
             //
-            string device = gen.GetDeviceProfileHTML();
+            string device = deviceProfileParser.GetDeviceProfileHTML();
 
             XmlNode profile = _xhtml.CreateElement("div");
             profile.InnerXml = device;
