@@ -17,13 +17,11 @@ namespace SecureLogs
         {
             get
             {
-                bool flag = (
+                return
                     ModifiedOnStartup ||
                     ModifiedInRuntime ||
                     InvalidChecksum ||
-                    InvalidSize);
-
-                return flag;
+                    InvalidSize;
             }
         }
 

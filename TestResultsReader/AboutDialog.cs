@@ -15,9 +15,9 @@ namespace TestResultsReader
         public AboutDialog()
         {
             Assembly assembly = Assembly.GetExecutingAssembly();
-            string title = ((AssemblyTitleAttribute)assembly.GetCustomAttribute(typeof(AssemblyTitleAttribute))).Title;
+            string title = assembly.GetCustomAttribute<AssemblyTitleAttribute>().Title;
             string version = assembly.GetName().Version.ToString();
-            string copyright = ((AssemblyCopyrightAttribute)assembly.GetCustomAttribute(typeof(AssemblyCopyrightAttribute))).Copyright;
+            string copyright = assembly.GetCustomAttribute<AssemblyCopyrightAttribute>().Copyright;
             if (Branding.BrandingFilePresent)
             {
                 title = Branding.DialogTitle;

@@ -16,7 +16,7 @@ namespace TestResultsReader
 
         public static IDeviceProfileParser CreateDeviceProfileParser(XmlNode aXmlNode)
         {
-            //LOGIC: Create the proper device profile parser
+            // Create the proper device profile parser
 
             if (aXmlNode.Name == SupportedDeviceProfiles[0] && ExistTag("CvpProfileCategory", aXmlNode))
             {

@@ -21,9 +21,7 @@ namespace TestResultsReader
             if (_deviceProfileInstance == null)
                 return null;
 
-            string htmlString = ConstructHTML();
-
-            return htmlString;
+            return ConstructHTML();
         }
 
         public string GetDeviceClass()
@@ -42,9 +40,7 @@ namespace TestResultsReader
 
             if (connectionElementNode != null && connectionElementNode.Count > 0)
             {
-                bool setPersistantConnections = connectionElementNode[0].Attributes["persistantConnections"].InnerText.Equals("true", StringComparison.OrdinalIgnoreCase);
-
-                return setPersistantConnections;
+                return connectionElementNode[0].Attributes["persistantConnections"].InnerText.Equals("true", StringComparison.OrdinalIgnoreCase);
             }
 
             return false;

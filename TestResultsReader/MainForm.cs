@@ -1746,9 +1746,7 @@ namespace TestResultsReader
 
     private void BuildSummaryTableMcvtV3(XmlNode tcNode)
     {
-        StringBuilder parseData = new StringBuilder();
-        parseData.Append(tcNode.InnerText);
-        DisplayHtml(parseData.ToString());
+        DisplayHtml(tcNode.InnerText);
     }
 
     private void FillCaseViewSummary(XmlNode tcNode, Boolean first)
