@@ -1744,9 +1744,9 @@ namespace TestResultsReader
         return false;
     }
 
-    private void BuildSummaryTableMcvtV3(XmlNode tcNode)
+    private void BuildSummaryTableMcvtV3(XmlNode summaryTableNode)
     {
-        DisplayHtml(tcNode.InnerText);
+        DisplayHtml(summaryTableNode.InnerText);
     }
 
     private void FillCaseViewSummary(XmlNode tcNode, Boolean first)
@@ -1950,7 +1950,7 @@ namespace TestResultsReader
 
     private void FillTree()
     {
-      bool StatusVersionSummary = false;
+      bool showSummaryTable = false;
       if (_document != null)
       {
         SetStatusBarText("Filling the tree view...Please wait...");
@@ -1981,7 +1981,7 @@ namespace TestResultsReader
                   attrib = tc.Attributes.GetNamedItem("scriptVersion") as XmlAttribute;
                   if (attrib != null && !String.IsNullOrEmpty(attrib.InnerText) && attrib.InnerText.StartsWith("3"))
                   {
-                    StatusVersionSummary = true;
+                    showSummaryTable = true;
                   }
 
                   attrib = tc.Attributes.GetNamedItem("name") as XmlAttribute;
@@ -2001,7 +2001,7 @@ namespace TestResultsReader
                 }
                 if (tc.Name == "SummaryTable")
                 {
-                  if (StatusVersionSummary)
+                  if (showSummaryTable)
                   {
                     var sumNode = new TreeNode("Summary Table");
                     sumNode.Tag = tc;
