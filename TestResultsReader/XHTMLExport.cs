@@ -55,12 +55,12 @@ namespace TestResultsReader
             a.Value = "Ivory";
             body.Attributes.Append(a);
 
-            XmlNode title2 = _xhtml.CreateElement("div");
+            XmlNode heading = _xhtml.CreateElement("div");
             a = _xhtml.CreateAttribute("style");
             a.Value = "font-size: xx-large; font-weight: bold; text-decoration: underline";
-            title2.Attributes.Append(a);
-            title2.InnerText = "Test Results Report";
-            body.AppendChild(title2);
+            heading.Attributes.Append(a);
+            heading.InnerText = "Test Results Report";
+            body.AppendChild(heading);
             body.AppendChild(_xhtml.CreateElement("br"));
 
             XmlNode list = _xhtml.CreateElement("ol");
@@ -89,12 +89,12 @@ namespace TestResultsReader
             }
             if (index > 1)
             {
-                title2 = _xhtml.CreateElement("div");
+                heading = _xhtml.CreateElement("div");
                 a = _xhtml.CreateAttribute("style");
                 a.Value = "font-size: larger; font-weight: bold";
-                title2.Attributes.Append(a);
-                title2.InnerText = "List of Test Runs in this Document";
-                body.AppendChild(title2);
+                heading.Attributes.Append(a);
+                heading.InnerText = "List of Test Runs in this Document";
+                body.AppendChild(heading);
                 body.AppendChild(list);
             }
 
@@ -212,43 +212,43 @@ namespace TestResultsReader
 
             body.AppendChild(header);
 
-            XmlNode div1 = _xhtml.CreateElement("div");
+            XmlNode summaryDiv = _xhtml.CreateElement("div");
             a = _xhtml.CreateAttribute("class");
             a.Value = "summary";
-            div1.Attributes.Append(a);
+            summaryDiv.Attributes.Append(a);
 
             a = _xhtml.CreateAttribute("style");
             a.Value = "text-align: center";
-            div1.Attributes.Append(a);
+            summaryDiv.Attributes.Append(a);
 
-            body.AppendChild(div1);
+            body.AppendChild(summaryDiv);
 
-            BuildSummary(div1, testRun);
+            BuildSummary(summaryDiv, testRun);
 
-            body.AppendChild(div1);
+            body.AppendChild(summaryDiv);
             body.AppendChild(_xhtml.CreateElement("hr"));
 
-            XmlNode div2 = _xhtml.CreateElement("div");
+            XmlNode tableDiv = _xhtml.CreateElement("div");
             a = _xhtml.CreateAttribute("class");
             a.Value = "table";
-            div2.Attributes.Append(a);
+            tableDiv.Attributes.Append(a);
 
-            body.AppendChild(div2);
+            body.AppendChild(tableDiv);
 
-            StringDictionary dict = BuildTable(div2, testRun);
+            StringDictionary dict = BuildTable(tableDiv, testRun);
 
-            body.AppendChild(div2);
+            body.AppendChild(tableDiv);
 
             body.AppendChild(_xhtml.CreateElement("hr"));
 
-            XmlNode div3 = _xhtml.CreateElement("div");
+            XmlNode logDiv = _xhtml.CreateElement("div");
             a = _xhtml.CreateAttribute("class");
             a.Value = "log";
-            div3.Attributes.Append(a);
+            logDiv.Attributes.Append(a);
 
-            body.AppendChild(div3);
+            body.AppendChild(logDiv);
 
-            BuildLog(div3, testRun, dict);
+            BuildLog(logDiv, testRun, dict);
         }
 
         private void BuildSummary(XmlNode div, XmlNode testRun)
