@@ -20,15 +20,16 @@ namespace TestResultsReader
 				UTF8Encoding utf8Encoding = new UTF8Encoding();
 				byte[] iv = utf8Encoding.GetBytes("BRANDING_IV_HERE");
 				byte[] key = utf8Encoding.GetBytes("BRANDINGKEY_HERE");
-				Stream fileStream = File.OpenRead(Application.StartupPath + @"/CttData/ctt.exe.brand");
-
-				RijndaelManaged rijndael = new RijndaelManaged();
-				rijndael.KeySize = 128;
-				rijndael.BlockSize = 128;
-				CryptoStream cryptoStream = new CryptoStream(fileStream, rijndael.CreateDecryptor(key, iv), CryptoStreamMode.Read);
-				_doc = new XmlDocument();
-				_doc.Load(cryptoStream);
-				cryptoStream.Close();
+				using (Stream fileStream = File.OpenRead(Application.StartupPath + @"/CttData/ctt.exe.brand"))
+				{
+					RijndaelManaged rijndael = new RijndaelManaged();
+					rijndael.KeySize = 128;
+					rijndael.BlockSize = 128;
+					CryptoStream cryptoStream = new CryptoStream(fileStream, rijndael.CreateDecryptor(key, iv), CryptoStreamMode.Read);
+					_doc = new XmlDocument();
+					_doc.Load(cryptoStream);
+					cryptoStream.Close();
+				}
 			}
 			catch
 			{
@@ -187,9 +188,10 @@ namespace TestResultsReader
 
 							if (File.Exists(iconRefString))
 							{
-								Stream strm = File.OpenRead(iconRefString);
-								icon = new Icon(strm);
-								strm.Close();
+								using (Stream strm = File.OpenRead(iconRefString))
+								{
+									icon = new Icon(strm);
+								}
 							}
 						}
 					}

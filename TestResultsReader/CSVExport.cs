@@ -124,10 +124,11 @@ namespace TestResultsReader
                     try
                     {
                         System.IO.File.Delete( name );
-                        filestream = System.IO.File.OpenWrite( name );
-                        filestream.Write( _utf8.GetBytes( run ), 0, 
-                                _utf8.GetByteCount( run ) );
-                        filestream.Close();
+                        using ( filestream = System.IO.File.OpenWrite( name ) )
+                        {
+                            filestream.Write( _utf8.GetBytes( run ), 0, 
+                                    _utf8.GetByteCount( run ) );
+                        }
                     }
                     catch ( Exception ex )
                     {
@@ -145,10 +146,11 @@ namespace TestResultsReader
                 try
                 {
                     System.IO.File.Delete( filename );
-                    filestream = System.IO.File.OpenWrite( filename );
-                    filestream.Write( _utf8.GetBytes( content ), 0, 
-                            _utf8.GetByteCount( content ) );
-                    filestream.Close();
+                    using ( filestream = System.IO.File.OpenWrite( filename ) )
+                    {
+                        filestream.Write( _utf8.GetBytes( content ), 0, 
+                                _utf8.GetByteCount( content ) );
+                    }
                 }
                 catch ( Exception ex )
                 {

@@ -99,7 +99,7 @@ namespace TestResultsReader
             }
 
 
-            r = new System.Text.RegularExpressions.Regex(@"^(?!^(PRN|AUX|CLOCK\$|NUL|CON|COM\d|LPT\d|\..*)(\..+)?$)[^\x00-\x1f\\?*:\\;|/]+$");
+            r = new System.Text.RegularExpressions.Regex(@"^(?!^(PRN|AUX|CLOCK\$|NUL|CON|COM\d|LPT\d|\..*)(\..+)?$)[^\x00-\x1f\\?*:""<>;|/]+$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
 
             System.Text.RegularExpressions.MatchCollection mc = r.Matches(Filename);

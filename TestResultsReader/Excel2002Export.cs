@@ -289,6 +289,10 @@ namespace TestResultsReader
             {
                 AddCell( "Level" );
             }
+            else
+            {
+                ++_currentColumn;               // No Level cell: Comments still gets the left style.
+            }
             AddCell( "Result" );
             AddCell( "Comments" );
             EndRow();

@@ -593,12 +593,12 @@ namespace TestResultsReader
 		private static void Main(string[] args)
 		{
       // Determine the file name extension
-      string extension = "tr";
+      string extension = "trf";
       if (Branding.BrandingFilePresent)
       {
         extension = Branding.GetExtProperty("ResultsExt");
       }
-      // Check to register the application for ".tr" or ".trf" files
+      // Check to register the application for ".trf" or the branded extension's files
       if (args != null && args.Length == 1 && args[0].ToLower() == "/register")
       {
         RegisterFileType("TestResultsFile", "Test Results File", extension,
@@ -606,7 +606,7 @@ namespace TestResultsReader
           "\"" + Application.ExecutablePath + "\"" + " \"%1\"");
       }
 
-      // Check to unregister the application for ".tr" or ".trf" files
+      // Check to unregister the application for ".trf" or the branded extension's files
       if (args != null && args.Length == 1 && args[0].ToLower() == "/unregister")
       {
         UnregisterFileType("TestResultsFile", extension);
@@ -1264,7 +1264,10 @@ namespace TestResultsReader
         if (tcNode.Name == "testCase")
         {
           attrib = tcNode.Attributes.GetNamedItem("stamp") as XmlAttribute;
-          end = DateTime.Parse(attrib.InnerText);
+          if (attrib != null)
+          {
+            end = DateTime.Parse(attrib.InnerText);
+          }
           string level = "";
           attrib = tcNode.Attributes.GetNamedItem("level") as XmlAttribute;
           if (attrib != null)
@@ -1413,7 +1416,7 @@ namespace TestResultsReader
       html += "</blockquote>";
       TimeSpan span = end - start;
       html += "<hr/><div style=\"font-size: 12pt; font-style: italic; font-weight: bold\">Total Running Time (hours:minutes):&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;"
-        + Math.Abs(span.Hours) + ":" + Math.Abs(span.Minutes) + "</div>";
+        + Math.Abs((int)span.TotalHours) + ":" + Math.Abs(span.Minutes) + "</div>";
       if (!string.IsNullOrWhiteSpace(wcsProfileId))
       {
         html += "<br/><br/><hr/><div style=\"font-size: 12pt;\"><span style=\"font-weight: bold\">WCS Profile ID:</span> " + wcsProfileId + "</div>";
@@ -1435,7 +1438,7 @@ namespace TestResultsReader
     private void CreateSummaryTableForDMS(ref System.Text.StringBuilder SummaryTable)
     {
         SummaryTable.Append("<tr>");
-        SummaryTable.Append("<td rowspan=2 valign=top");
+        SummaryTable.Append("<td rowspan=2 valign=top>");
         SummaryTable.Append("<p class=MsoNormal align=center style='text-align:center'><span  style='font-size:11.0pt'>Group<o:p></o:p></span></p>");
         SummaryTable.Append("</td>");
         SummaryTable.Append("<td rowspan=2 valign=top>");

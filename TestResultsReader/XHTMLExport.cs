@@ -772,7 +772,7 @@ namespace TestResultsReader
 
             string link = NextLink;
 
-            dict.Add(name + "_" + tc.Attributes.GetNamedItem("stamp").Value, link);
+            dict.Add(name + "_" + stamp?.Value, link);
 
             if (!_useLevels)
                 result = "Unknown Failure.";
@@ -858,7 +858,7 @@ namespace TestResultsReader
         private void BuildLogEntry(XmlNode logDiv, XmlNode tc, StringDictionary dict)
         {
             string name = tc.Attributes.GetNamedItem("name").InnerText;
-            string link = dict[name + "_" + tc.Attributes.GetNamedItem("stamp").Value];
+            string link = dict[name + "_" + tc.Attributes.GetNamedItem("stamp")?.Value];
 
             XmlNode textNode = null;
 

@@ -28,6 +28,16 @@ namespace TestResultsReader.Tests
         }
 
         [Fact]
+        public void ValidWindowsFilenameRefusesWhatWindowsRefuses()
+        {
+            Assert.True(DeviceProfile.ValidWindowsFilename("Living Room Player.xml"));
+            foreach (string name in new[] { "a\"b.xml", "a<b.xml", "a>b.xml", "con", "lpt1.xml" })
+            {
+                Assert.False(DeviceProfile.ValidWindowsFilename(name), name);
+            }
+        }
+
+        [Fact]
         public void CttCvpProfileShowsCvpSupportAndSelectedFormats()
         {
             string html;

@@ -30,14 +30,16 @@ namespace TestResultsReader.Tests
         [Fact]
         public void SaveAsWritesTheHtmlReportBesideTheResultsFile()
         {
+            // A test case without a stamp is reported too.
             string results = Path.Combine(Ui.Work, "report.trf");
-            File.Copy(Ui.Sample, results, true);
+            File.WriteAllText(results, File.ReadAllText(Ui.Sample).Replace(" stamp=\"2026-11-30T10:00:30\"", ""));
             Ui.Run(new[] { results }, form => Ui.Click(form, "_saveAsMenuItem_Click"));
             string html = string.Concat(File.ReadAllLines(Path.ChangeExtension(results, "html")).Select(l => l.Trim()));
             Assert.Contains("<td>Failures:</td><td>1</td>", html);
             Assert.Contains("<td>Total:</td><td>4</td>", html);
             Assert.True(html.IndexOf(">7.2.9 Seek Requests<") < html.IndexOf(">7.2.10 Media Transport<"));
             Assert.Contains("Test Case: 7.3.1 Time Seek", html);
+            Assert.Contains("Test Case: 7.4.2 Playspeed", html);
             Assert.Contains("Warning: The seek took longer than expected", html);
             Assert.Contains("<H3>DEVICE PROFILE</H3>", html);
         }
@@ -56,6 +58,12 @@ namespace TestResultsReader.Tests
             int header = System.Array.IndexOf(rows, "Test Case TitleVersionLevelResultComments");
             Assert.Equal(4, rows.Length - header - 1);
             Assert.Equal("7.2.9 Seek Requests1.0shouldFailedRange request failed.", rows[header + 1]);
+
+            // Without levels the Comments heading keeps its left-aligned style.
+            book.Load(Export(new Excel2002Export(false), Load(Ui.Sample), "results.xls"));
+            XmlNodeList headings = book.SelectNodes("//ss:Row[ss:Cell/ss:Data='Test Case Title']/ss:Cell/@ss:StyleID", ns);
+            Assert.Equal(new[] { "HeaderStyleLeft", "HeaderStyleCenter", "HeaderStyleCenter", "HeaderStyleLeft" },
+                headings.Cast<XmlNode>().Select(h => h.Value));
         }
 
         [Fact]

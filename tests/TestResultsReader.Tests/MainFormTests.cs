@@ -54,13 +54,18 @@ namespace TestResultsReader.Tests
             Assert.Contains("WCS-0042", shown);
             Assert.Contains("<P>DeviceClass: DMP</P>", shown);
             Assert.Contains("<tr><td>AVC_TS_NA_ISO</td><td style=\"color: green\">Pass</td><td style=\"color: red\">Fail</td>", shown);
+
+            // A run that goes on past a day counts the whole hours.
+            Ui.Run(new[] { Copy("long.trf", File.ReadAllText(Ui.Sample).Replace("2026-11-30T10:00:30", "2026-12-01T12:30:30")) },
+                form => shown = Ui.Shown(form));
+            Assert.Contains("(hours:minutes):&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;26:30</div>", shown);
         }
 
         [Fact]
         public void RegisterAndUnregisterWriteAndRemoveTheFileTypeKeys()
         {
             Ui.Run(new[] { "/register" });
-            using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(".tr"))
+            using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(".trf"))
             {
                 Assert.Equal("TestResultsFile", key.GetValue(null));
             }
@@ -69,7 +74,7 @@ namespace TestResultsReader.Tests
                 Assert.EndsWith(".exe\" \"%1\"", (string)key.GetValue(null));
             }
             Ui.Run(new[] { "/unregister" });
-            Assert.Null(Registry.ClassesRoot.OpenSubKey(".tr"));
+            Assert.Null(Registry.ClassesRoot.OpenSubKey(".trf"));
             Assert.Null(Registry.ClassesRoot.OpenSubKey("TestResultsFile"));
         }
 
@@ -126,6 +131,11 @@ namespace TestResultsReader.Tests
                 Assert.Contains("<FONT COLOR=green>P  </FONT>", Ui.Shown(form));
                 Ui.Tree(form).SelectedNode = Ui.Tree(form).Nodes[0].Nodes[1];
                 Assert.Equal("<b>MCVT summary</b>", Ui.Shown(form));
+            });
+            Ui.Run(new[] { Copy("dms.trf", SummaryTableFile.Replace("Play\n", "Tran\n")) }, form =>
+            {
+                Select(form, "Summary Table");
+                Assert.Contains("<td rowspan=2 valign=top><p class=MsoNormal align=center style='text-align:center'><span  style='font-size:11.0pt'>Group", Ui.Shown(form));
             });
         }
 
