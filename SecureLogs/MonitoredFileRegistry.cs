@@ -66,6 +66,7 @@ namespace SecureLogs
                 }
                 catch (SecureLogsException e)
                 {
+                    Dispose();
                     throw new SecureLogsException("Error occurred while initializing the monitored file registry: " + e.Message);
                 }
             }
@@ -92,10 +93,13 @@ namespace SecureLogs
                     }
                 }
                 // disable update timer
-                if (mUpdateTimer != null)
+                lock (mSyncObject)
                 {
-                    mUpdateTimer.Dispose();
-                    mUpdateTimer = null;
+                    if (mUpdateTimer != null)
+                    {
+                        mUpdateTimer.Dispose();
+                        mUpdateTimer = null;
+                    }
                 }
                 // remove current watchers if any existed
                 if ((mWatchers != null) && (mWatchers.Count > 0))
@@ -317,7 +321,14 @@ namespace SecureLogs
 
             try
             {
-                mUpdateTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                lock (mSyncObject)
+                {
+                    if (mUpdateTimer == null)
+                    {
+                        return;
+                    }
+                    mUpdateTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                }
                 startTime = System.DateTime.Now;
                 for (DateTime time = startTime; ((time - startTime) < processingTime) && !mUpdateDict.IsEmpty; time = DateTime.Now)
                 {
@@ -336,7 +347,13 @@ namespace SecureLogs
             }
             finally
             {
-                mUpdateTimer.Change(mUpdatePeriod, mUpdatePeriod);
+                lock (mSyncObject)
+                {
+                    if (IsRunning && (mUpdateTimer != null))
+                    {
+                        mUpdateTimer.Change(mUpdatePeriod, mUpdatePeriod);
+                    }
+                }
             }
         }
         /// <summary>

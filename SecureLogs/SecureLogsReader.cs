@@ -417,9 +417,9 @@ public class SecureLogsReader : IDisposable
 
         try
         {
-            // Move to XML text
+            // Move to XML text, within the element
             xmlReader.MoveToContent();
-            while(xmlReader.NodeType != XmlNodeType.Text)
+            while(xmlReader.NodeType != XmlNodeType.Text && xmlReader.NodeType != XmlNodeType.EndElement && !xmlReader.IsEmptyElement)
             {
                 xmlReader.Read();
             }

@@ -449,14 +449,17 @@ pQ8rx3sxd/TzcGr5NzqU49GwAFSGGpR4PG8bmjPeVBfL8bNfvMNQGj88b/bHjJfZ/CXgvZVgcFZQfY
         {
             string hash = null;
             StringBuilder sb = new StringBuilder();
-            SHA256 sha256 = SHA256.Create();
 
             if (stream != null)
             {
                 try
                 {
                     stream.Seek(0, SeekOrigin.Begin);
-                    byte[] result = sha256.ComputeHash(stream);
+                    byte[] result;
+                    using (SHA256 sha256 = SHA256.Create())
+                    {
+                        result = sha256.ComputeHash(stream);
+                    }
 
                     foreach (byte b in result)
                     {
